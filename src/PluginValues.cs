@@ -10,6 +10,14 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
     /// </summary>
     internal static class PluginValues
     {
+        internal struct TypePlugin
+        {
+            /// <summary>
+            /// The system name of the plug-in; an attribute argument, so a constant.
+            /// </summary>
+            internal const string SmartHil = "SmartHil";
+        }
+
         internal struct ConfigParameters
         {
             internal static string PluginSectionPath
@@ -63,6 +71,12 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                     [DebuggerStepThrough]
                     get { return PluginValues.ConfigParameters.PluginSectionPath + "\\" + Name; }
                 }
+
+                internal static string Unit
+                {
+                    [DebuggerStepThrough]
+                    get { return "A"; }
+                }
             }
 
             /// <summary>
@@ -74,6 +88,12 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                 {
                     [DebuggerStepThrough]
                     get { return "Umax"; }
+                }
+
+                internal static string Unit
+                {
+                    [DebuggerStepThrough]
+                    get { return "V"; }
                 }
             }
 
@@ -240,6 +260,15 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                     get { return SignalFlowDirection.Input; }
                 }
 
+                /// <summary>
+                /// FIU channel type of the differential VBat input.
+                /// </summary>
+                internal static FIUChannelType PotentialFIUChannelType
+                {
+                    [DebuggerStepThrough]
+                    get { return FIUChannelType.Differential; }
+                }
+
                 internal struct EFuseMaxRMSCurrent
                 {
                     internal static string Name
@@ -256,6 +285,11 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                             + PluginValues.ConfigParameters.PluginSectionPath + "\\"
                             + PluginValues.SignalPorts.VBatPs.EFuseMaxRMSCurrent.Name;
                         }
+                    }
+
+                    internal static string Unit
+                    {
+                        get { return "A"; }
                     }
                 }
 
@@ -275,6 +309,11 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                             + PluginValues.ConfigParameters.PluginSectionPath + "\\"
                             + PluginValues.SignalPorts.VBatPs.RatedCurrentRel.Name;
                         }
+                    }
+
+                    internal static string Unit
+                    {
+                        get { return "%"; }
                     }
                 }
             }

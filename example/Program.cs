@@ -1,0 +1,56 @@
+// The host's part: loads the power switch plug-in, creates one block "PowerSwitch#1" through the
+// host stand-in and runs the commands given as arguments, in order.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using torneTec.HostStandIn;
+
+namespace Example
+{
+    public static class Program
+    {
+        private const string PluginFile = "torneTec.Hcs.IOFcnLib.Plugin.TypeA.PowerSwitch.dll";
+
+        public static int Main(string[] args)
+        {
+            Host host = new Host(Assembly.LoadFrom(Path.Combine(AppContext.BaseDirectory, PluginFile)));
+            FunctionBlock block = host.CreateBlock("PowerSwitch#1");
+            Queue<string> words = new Queue<string>();
+            foreach (string arg in args)
+            {
+                foreach (string word in arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    words.Enqueue(word);
+                }
+            }
+            while (words.Count > 0)
+            {
+                string command = words.Dequeue();
+                Console.WriteLine("== " + command);
+                try
+                {
+                    switch (command)
+                    {
+                        case "show":
+                            Console.Write(host.Show(block));
+                            break;
+                        case "set":
+                            string[] assignment = words.Dequeue().Split('=', 2);
+                            Host.Set(block, assignment[0], assignment[1]);
+                            Console.WriteLine(assignment[0] + " set to " + assignment[1]);
+                            break;
+                        default:
+                            Console.Error.WriteLine("Unknown command: " + command);
+                            return 2;
+                    }
+                }
+                catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException || ex is KeyNotFoundException)
+                {
+                    Console.WriteLine("Refused: " + ex.Message);
+                }
+            }
+            return 0;
+        }
+    }
+}
