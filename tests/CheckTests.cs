@@ -1,0 +1,55 @@
+using System.Linq;
+using torneTec.HostCoreServer.ConsistencyCheck;
+using torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch;
+using torneTec.HostStandIn;
+using Xunit;
+
+namespace PowerSwitch.Tests
+{
+    public class CheckTests
+    {
+        private readonly FunctionBlock block = new Host(typeof(TypePlugin).Assembly).CreateBlock("PowerSwitch#1");
+
+        private CheckBase Check => this.block.Root.FindNode(@"ConfigParameters\PluginSection").Checks.Single();
+
+        [Fact]
+        public void CheckoutWarnsThatPreciseAveragingLowersTheCurrent()
+        {
+            Host.Set(this.block, @"ConfigParameters\ChannelType", "PsAcIn");
+            Host.Set(this.block, @"ConfigParameters\PluginSection\AveragingLevel", "Precise");
+
+            string report = Host.Checkout(this.block);
+
+            Assert.Contains("SuccessfulSometimes Warning TypeAPowerSwitch 212.10.1: 2, AveragingLevel, , Dynamic, 1 required hardware channel", report);
+        }
+
+        [Theory]
+        [InlineData("Precise", "Ps")]
+        [InlineData("Dynamic", "PsAcIn")]
+        public void CheckoutPassesSilentlyForReadOnlyOrDynamicLevel(string level, string finalChannelType)
+        {
+            Host.Set(this.block, @"ConfigParameters\ChannelType", "PsAcIn");
+            Host.Set(this.block, @"ConfigParameters\PluginSection\AveragingLevel", level);
+            Host.Set(this.block, @"ConfigParameters\ChannelType", finalChannelType);
+
+            Assert.EndsWith(": Successful", Host.Checkout(this.block).Trim());
+            Assert.Null(this.Check.LastCheckMessage);
+        }
+
+        [Fact]
+        public void PreciseWithSeveralChannelsScalesTheLimitAndOutsideCheckoutNothingIsReported()
+        {
+            Host.Set(this.block, @"ConfigParameters\ChannelType", "PsAcIn");
+            Host.Set(this.block, @"ConfigParameters\PluginSection\Imax", "25");
+            Host.Set(this.block, @"ConfigParameters\PluginSection\AveragingLevel", "Precise");
+
+            Assert.Equal(CheckResultCode.Successful, this.Check.Run());
+            Assert.Null(this.Check.LastCheckMessage);
+
+            Host.Checkout(this.block);
+
+            Assert.Equal(new object[] { 5.4, "AveragingLevel", "", "Dynamic", "3 required hardware channels" },
+                ((torneTec.Common.MessageHandler.BaseMessage)this.Check.LastCheckMessage).Parameters);
+        }
+    }
+}
