@@ -14,6 +14,9 @@ using torneTec.HostStandIn;
 
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
 {
+    /// <summary>
+    /// A part of a block that reads and writes its own stored data.
+    /// </summary>
     public interface ICoreSerialize
     {
         void Read(ICoreSerializeNode node);
@@ -21,6 +24,9 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
         void Write(ICoreSerializeNode node);
     }
 
+    /// <summary>
+    /// A stored node: its parent, its child nodes and its child elements.
+    /// </summary>
     public interface ICoreSerializeNode
     {
         ICoreSerializeNode Parent { get; }
@@ -30,6 +36,9 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
         IEnumerable<ICoreSerializeElement> Elements { get; }
     }
 
+    /// <summary>
+    /// A stored element: its value and its attributes.
+    /// </summary>
     public interface ICoreSerializeElement
     {
         object Value { get; set; }
@@ -37,6 +46,9 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
         SerializeAttributes Attributes { get; }
     }
 
+    /// <summary>
+    /// An attribute of a stored element.
+    /// </summary>
     public interface ICoreSerializeAttribute
     {
         string Name { get; }
@@ -65,11 +77,17 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
             return node.Elements.Cast<XmlSerializeElement>().FirstOrDefault(e => e.Name == name);
         }
 
+        /// <summary>
+        /// The item's InternalBlockName, or null.
+        /// </summary>
         public static string GetInternalBlockName(ICoreSerializeNode item)
         {
             return GetElement(item, "InternalBlockName")?.Value.ToString();
         }
 
+        /// <summary>
+        /// The item's InternalVersion, or null.
+        /// </summary>
         public static string GetInternalVersion(ICoreSerializeNode item)
         {
             return GetElement(item, "InternalVersion")?.Value.ToString();
