@@ -2,6 +2,7 @@
 // host stand-in and runs the commands given as arguments, in order.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using torneTec.HostStandIn;
@@ -39,6 +40,32 @@ namespace Example
                             string[] assignment = words.Dequeue().Split('=', 2);
                             Host.Set(block, assignment[0], assignment[1]);
                             Console.WriteLine(assignment[0] + " set to " + assignment[1]);
+                            break;
+                        case "check":
+                            Console.Write(Host.Checkout(block));
+                            break;
+                        case "save":
+                            string saveFile = words.Dequeue();
+                            Host.Save(block, saveFile);
+                            Console.WriteLine(block.Name + " saved to " + saveFile);
+                            break;
+                        case "open":
+                            string openFile = words.Dequeue();
+                            block = host.Open(openFile, block);
+                            Console.WriteLine(block.Name + " opened from " + openFile);
+                            break;
+                        case "link":
+                            string signal = words.Dequeue();
+                            Host.Link(block, signal);
+                            Console.WriteLine(signal + " linked to a model port");
+                            break;
+                        case "build":
+                            Console.Write(host.Build());
+                            break;
+                        case "migrate":
+                            string[] fileAndVersion = words.Dequeue().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+                            string storedVersion = fileAndVersion.Length > 1 ? fileAndVersion[1] : words.Dequeue();
+                            Console.WriteLine(host.Migrate(fileAndVersion[0], int.Parse(storedVersion, CultureInfo.InvariantCulture)));
                             break;
                         default:
                             Console.Error.WriteLine("Unknown command: " + command);
