@@ -316,7 +316,6 @@ namespace torneTec.HostStandIn
 
         public SignalPort(FunctionBlock block, string name, string ownType, SignalFlowDirection direction, int sortingValue, SignalPortType portType)
         {
-            this.Block = block;
             this.Name = name;
             this.OwnType = ownType;
             this.Direction = direction;
@@ -328,8 +327,6 @@ namespace torneTec.HostStandIn
             this.Node.AddValue(pluginSection + DataModelStrings.EFuseMaxRMSCurrent, 0.0);
             this.Node.AddValue(pluginSection + DataModelStrings.RatedCurrentRel, 100.0);
         }
-
-        public FunctionBlock Block { get; }
 
         public string Name { get; }
 

@@ -184,9 +184,14 @@ namespace torneTec.HostStandIn
             }
         }
 
+        private static IEnumerable<DataNode> AllNodes(DataNode node)
+        {
+            return new[] { node }.Concat(node.Nodes.SelectMany(AllNodes));
+        }
+
         private static IEnumerable<DataValue> AllValues(DataNode node)
         {
-            return node.Values.Concat(node.Nodes.SelectMany(AllValues));
+            return AllNodes(node).SelectMany(n => n.Values);
         }
 
         /// <summary>

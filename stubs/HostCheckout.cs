@@ -1,7 +1,5 @@
 // Stand-in of the host program: the checkout, which runs every check attached to a block's tree in
 // the checkout context.
-using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using torneTec.HostCoreServer.ConsistencyCheck;
 
@@ -34,11 +32,6 @@ namespace torneTec.HostStandIn
                 block.Root.CheckContext = CheckContext.Edit;
             }
             return text.ToString();
-        }
-
-        private static IEnumerable<DataNode> AllNodes(DataNode node)
-        {
-            return new[] { node }.Concat(node.Nodes.SelectMany(AllNodes));
         }
     }
 }

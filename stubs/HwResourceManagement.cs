@@ -54,8 +54,6 @@ namespace torneTec.HostCoreServer.HwResourceManagement
 
         public IReadOnlyList<ResourceRequirement> Subgroups => this.subgroups;
 
-        public IReadOnlyList<AtomicResourceRequirement> Atoms => this.atoms;
-
         /// <summary>
         /// The atomic requirements of this group and all groups below it.
         /// </summary>
