@@ -25,10 +25,7 @@ namespace torneTec.HostCoreServer.DataModelActions
     {
         public ActionAttribute(ActionTarget target)
         {
-            this.Target = target;
         }
-
-        public ActionTarget Target { get; }
     }
 
     /// <summary>
@@ -43,8 +40,6 @@ namespace torneTec.HostCoreServer.SystemConfiguration
 {
     public enum ConfigurationStatus
     {
-        Offline,
-        Online
     }
 
     public enum StructureType
@@ -218,9 +213,7 @@ namespace torneTec.Common.MessageHandler
 {
     public enum Severity
     {
-        Information,
-        Warning,
-        Error
+        Warning
     }
 
     public enum DialogFormat
@@ -251,8 +244,6 @@ namespace torneTec.Common.MessageHandler
         public int MessageCode { get; set; }
 
         public DialogFormat DialogFormat { get; set; }
-
-        public IReadOnlyList<object> Parameters => this.parameters;
 
         public void AddParameter(object parameter)
         {

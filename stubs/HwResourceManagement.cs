@@ -258,8 +258,6 @@ namespace torneTec.HostCoreServer.HwResourceManagement
     /// </summary>
     public interface IResourceTypeManager
     {
-        torneTec.Hcs.IOFunctionLibrary.Plugin.BaseTransformer Transformer { get; }
-
         IList<ChannelType> AvailableResourceTypes { get; }
     }
 

@@ -9,7 +9,6 @@ using System.Reflection;
 using torneTec.HostCoreServer.ConsistencyCheck;
 using torneTec.HostCoreServer.DataModelActions;
 using torneTec.HostCoreServer.HwResourceManagement;
-using torneTec.HostCoreServer.SystemConfiguration;
 using torneTec.HostStandIn;
 
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
@@ -24,22 +23,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
     {
         public FuncLibPluginAttribute(string pluginType, string information, string[] resourceNames, string[] systems, string version)
         {
-            this.PluginType = pluginType;
-            this.Information = information;
-            this.ResourceNames = resourceNames;
-            this.Systems = systems;
-            this.Version = version;
         }
-
-        public string PluginType { get; }
-
-        public string Information { get; }
-
-        public string[] ResourceNames { get; }
-
-        public string[] Systems { get; }
-
-        public string Version { get; }
     }
 
     /// <summary>
@@ -134,7 +118,6 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
     /// </summary>
     public enum FIUChannelType
     {
-        SingleEnded,
         Differential
     }
 
@@ -188,8 +171,6 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
         ICollection<string> ResourceFileNames { get; }
 
         PhysicalLayer SupportedPhysicalLayers { get; }
-
-        void RefreshAbstractRequirements(IPluginFunctionBlock block);
 
         ICollection<SignalFlowDirection> SupportedPhysicalSignalDirection { get; }
     }
@@ -351,18 +332,6 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
     /// </summary>
     public interface IFunctionBlockExtension
     {
-        void OnConfigurationStatusChanged(ConfigurationStatus status);
-
-        void OnPropertyHide(IWorkingValue workingValue);
-
-        void OnPropertyShow(IWorkingValue workingValue);
-
-        string GetPreSelectionId(object selectedItem);
-
-        bool ProxyRequired();
-
-        void UpdateStructure();
-
         void AddStatusInformation(ref ICoreMessageContainer msgContainer);
     }
 

@@ -20,8 +20,6 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary
     public interface ICoreSerialize
     {
         void Read(ICoreSerializeNode node);
-
-        void Write(ICoreSerializeNode node);
     }
 
     /// <summary>
@@ -284,10 +282,7 @@ namespace torneTec.Hcs.Migration
     {
         protected MigrationProviderBase(torneTec.HCS.Migration.Migrator<T> migrator)
         {
-            this.Migrator = migrator;
         }
-
-        public torneTec.HCS.Migration.Migrator<T> Migrator { get; }
 
         public abstract T MigrateItem(T item);
     }
@@ -302,14 +297,11 @@ namespace torneTec.Hcs.Migration
         {
             this.Id = id;
             this.From = from;
-            this.To = to;
         }
 
         public string Id { get; }
 
         public int From { get; }
-
-        public int To { get; }
     }
 }
 

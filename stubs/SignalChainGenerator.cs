@@ -35,8 +35,6 @@ namespace torneTec.HostCoreServer.SignalChainGenerator
     {
         bool Enabled { get; }
 
-        string BuildParticipantName { get; }
-
         void CleanUp(bool AbortionFlag);
     }
 
@@ -51,8 +49,6 @@ namespace torneTec.HostCoreServer.SignalChainGenerator
         void FinishIOCodeGen();
 
         void InitializeFinish();
-
-        string GetClaimId(string Level);
     }
 
     public interface IMakeParticipant : IParticipant
@@ -79,11 +75,7 @@ namespace torneTec.HostCoreServer.SignalChainGenerator
     {
         public string TransferFunctionName { get; set; }
 
-        public string PortId { get; set; }
-
         public SCGPortDirection Direction { get; set; }
-
-        public string DataType { get; set; }
 
         public string[] ModelPortIds { get; set; }
     }
@@ -229,9 +221,7 @@ namespace torneTec.HostCoreServer.SignalChainGenerator
             this.VariableDescriptions.Add(new VariableDescription
             {
                 TransferFunctionName = transferFunctionName,
-                PortId = portId,
                 Direction = direction,
-                DataType = dataType,
                 ModelPortIds = modelPortIds
             });
         }

@@ -46,10 +46,9 @@ namespace PowerSwitch.Tests
             Assert.Equal(CheckResultCode.Successful, this.Check.Run());
             Assert.Null(this.Check.LastCheckMessage);
 
-            Host.Checkout(this.block);
+            string report = Host.Checkout(this.block);
 
-            Assert.Equal(new object[] { 5.4, "AveragingLevel", "", "Dynamic", "3 required hardware channels" },
-                ((torneTec.Common.MessageHandler.BaseMessage)this.Check.LastCheckMessage).Parameters);
+            Assert.Contains("Warning TypeAPowerSwitch 212.10.1: 5.4, AveragingLevel, , Dynamic, 3 required hardware channels", report);
         }
     }
 }

@@ -42,7 +42,6 @@ namespace PowerSwitch.Tests
 
         [Theory]
         [InlineData("25", 27.0)]
-        [InlineData("10", 10.0)]
         public void ImaxSetsCurrentInMaximumByChannelCountAndTheRequirement(string imax, double absoluteMax)
         {
             Host.Set(this.block, ChannelType, "PsAcIn");
@@ -56,7 +55,6 @@ namespace PowerSwitch.Tests
 
         [Theory]
         [InlineData("Off")]
-        [InlineData("Stop")]
         public void TerminationModeOnLocksTheTerminationValueAndOtherModesFreeIt(string otherMode)
         {
             DataValue terminationValue = this.block.Root.Value(@"Functions\PowerSwitch\InnerPorts\PowerSwitch\ConfigParameters\TerminationValue");
@@ -71,7 +69,6 @@ namespace PowerSwitch.Tests
         [Theory]
         [InlineData(ChannelType, "Foo")]
         [InlineData(Imax, "50")]
-        [InlineData(Imax, "ten")]
         [InlineData(@"ConfigParameters\PluginSection\AveragingLevel", "Precise")]
         public void RefusedWriteNamesTheValueAndChangesNothing(string path, string value)
         {

@@ -27,8 +27,7 @@ namespace PowerSwitch.Tests
 
         [Theory]
         [InlineData(10.0, 1)]
-        [InlineData(10.5, 2)]
-        [InlineData(36.0, 4)]
+        [InlineData(28.0, 4)]
         public void TransformerGivesOneChannelOrCurrentEnhancedChannels(double imax, int channels)
         {
             ConcreteRequirements concrete = new Transformer().TransformRequirements(

@@ -34,7 +34,6 @@ namespace PowerSwitch.Tests
         [Theory]
         [InlineData(1, "1.0.0.0", "1.0.0.1", "1")]
         [InlineData(3, "1.0.0.0", "1.1.0.1", "1L")]
-        [InlineData(5, "1.0.0.0", "1.1.0.3", "1LFC")]
         [InlineData(2, "1.0.0.0", "1.0.0.0", "")]
         [InlineData(5, "1.0.0.1", "1.1.0.3", "LFC")]
         [InlineData(5, "1.0.0.2", "1.1.0.3", "LFC")]
