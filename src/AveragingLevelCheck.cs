@@ -97,13 +97,13 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                         as Dictionary<object, object>;
                 object dynamicLevelName;
                 // The translated name of the dynamic level is put into the message so the user is
-                // pointed at the alternative mode; if the key is missing, dynamicLevelName stays
-                // null.
+                // pointed at the alternative mode; if the key is missing, the level's own name is
+                // used.
                 enumValueTranslations.TryGetValue(AveragingLevelStates.Dynamic.ToString(), out dynamicLevelName);
                 // The wording switches between singular and plural for the channel count shown in
                 // the message.
                 String channelQuantifier = requiredChannels == 1 ? "1 required hardware channel" : requiredChannels + " required hardware channels";
-                MaxCurrentDecreased message = new MaxCurrentDecreased(currentInMax, dataModelKey, currentUnit, dynamicLevelName.ToString(), channelQuantifier);
+                MaxCurrentDecreased message = new MaxCurrentDecreased(currentInMax, dataModelKey, currentUnit, (dynamicLevelName ?? AveragingLevelStates.Dynamic).ToString(), channelQuantifier);
                 MessageWrapper messageWrapper = new MessageWrapper(message.MainModuleNumber, message.SubModuleNumber, message.ModuleName);
 
                 using (IContext context = messageWrapper.CreateContext(message))

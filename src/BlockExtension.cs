@@ -479,7 +479,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
 
                     var structure = new StructureInformation(this.ParentBlock, "Normal", StructureType.FunctionBlock.ToString());
 
-                    var varDefAveragingLevel = sigChainGenerator.Agent.AddVarExportDescription(codeAveragingLevelVarName, AccessVarType.Read, "UInt32", structure);
+                    var varDefAveragingLevel = sigChainGenerator.Agent.AddVarExportDescription(codeAveragingLevelVarName, AccessVarType.ReadWrite, "UInt32", structure);
                     varDefAveragingLevel.TranslatableEntity = this.ParentBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\" + PluginValues.ConfigParameters.AveragingLevel.Name);
 
                     // The averaging level range exported for tuning is bounded by the smallest and

@@ -123,7 +123,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
         }
 
         // Consistent-tree variant, used while the block is first built. The write goes through a
-        // working copy that is committed only after the flags are set.
+        // working copy that is committed before the flags are set.
         private static void SetFiuValue(IPluginFunctionBlock block, string paramPath, bool value)
         {
             IConsistentValue param = (IConsistentValue)block.RootNode.GetValue(paramPath);
@@ -133,10 +133,10 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
 
             IWorkingValue workingParam = (IWorkingValue)param.CreateWorking();
             workingParam.Value = value;
+            workingParam.Commit();
 
             DataModelHelper.SetValueReadOnly(param, paramPath, true);
             DataModelHelper.SetValueEnabled(param, paramPath, false); //readonly not enough to prevent modifications at starttime written to the xml file
-            workingParam.Commit();
         }
 
         // Working-tree variant, used while the proxy is being edited. The value may arrive

@@ -28,7 +28,7 @@ namespace torneTec.HostCoreServer.SignalChainGenerator
 
     public enum AccessVarType
     {
-        Read
+        ReadWrite
     }
 
     public interface IParticipant

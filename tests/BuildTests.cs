@@ -58,7 +58,7 @@ namespace PowerSwitch.Tests
 
             Assert.Contains("1: DS_IO_CH(1,4,1)", text);
             Assert.Contains("UInt32 PowerSwitch_1_AveragingLevel; /* tunable */", text);
-            Assert.Contains("PowerSwitch_1_AveragingLevel UInt32 Read range 1..2, FunctionBlock PowerSwitch#1 (Normal)", text);
+            Assert.Contains("PowerSwitch_1_AveragingLevel UInt32 ReadWrite range 1..2, FunctionBlock PowerSwitch#1 (Normal)", text);
             string init = Hook(text, "ApSimEngineOnInitIoPostRtosInit");
             Assert.Contains("PowerSwitch_1_AveragingLevel = DsNPowerSwitch::AveragingLevel::Dynamic;", init);
             Assert.Contains("PowerSwitch_1_InitialCurrentIn = 0;", init);

@@ -1,5 +1,6 @@
 using System.Linq;
 using torneTec.HostCoreServer.ConsistencyCheck;
+using torneTec.HostCoreServer.PluginIOFunctionLibrary;
 using torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch;
 using torneTec.HostStandIn;
 using Xunit;
@@ -21,6 +22,16 @@ namespace PowerSwitch.Tests
             string report = Host.Checkout(this.block);
 
             Assert.Contains("SuccessfulSometimes Warning TypeAPowerSwitch 212.10.1: 2, AveragingLevel, , Dynamic, 1 required hardware channel", report);
+        }
+
+        [Fact]
+        public void CheckoutNamesTheDynamicLevelWhenItsTranslationIsMissing()
+        {
+            Host.Set(this.block, @"ConfigParameters\ChannelType", "PsAcIn");
+            Host.Set(this.block, @"ConfigParameters\PluginSection\AveragingLevel", "Precise");
+            this.block.Root.Value(@"ConfigParameters\PluginSection\AveragingLevel").Range = new ItemRange<string>(new[] { "Precise" });
+
+            Assert.Contains("Warning TypeAPowerSwitch 212.10.1: 2, AveragingLevel, , Dynamic, 1 required hardware channel", Host.Checkout(this.block));
         }
 
         [Theory]
