@@ -15,7 +15,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                             new string[] { "TypeAPowerSwitch" },
                             new string[] { PluginValues.TypePlugin.SmartHil },
                             "1.1")]
-    [DebuggerDisplay("TypePlugin: {TypeID.typeName} {TypeID.pluginVersion}")]
+    [DebuggerDisplay("TypePlugin: {TypeId.typeName} {TypeId.pluginVersion}")]
     public class TypePlugin : IFunctionBlockTypePlugin, IFunctionBlockMigrator
     {
         const string internalPluginVersion = "1.1.0.3";
@@ -57,8 +57,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             AddSignalPorts(block);
 
             //function and function signals
-            IPluginFunctionSubBlock functionSub = block;
-            IPluginFunction function = functionSub.AddNewFunction(PluginValues.Functions.PowerSwitch.Name, PluginValues.Functions.PowerSwitch.SortingValue);
+            IPluginFunction function = block.AddNewFunction(PluginValues.Functions.PowerSwitch.Name, PluginValues.Functions.PowerSwitch.SortingValue);
 
             function.AddNewFunctionSignal(PluginValues.FunctionPorts.PowerSwitch.Name,
                                           PluginValues.FunctionPorts.PowerSwitch.FlowDirection,
@@ -114,7 +113,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             ratedCurrentRel.Unit = PluginValues.SignalPorts.VBatPs.RatedCurrentRel.Unit;
             ratedCurrentRel.Enabled = false;
 
-            IPluginSignalPort vRefPs = block.AddNewSignalPort(
+            block.AddNewSignalPort(
                                     PluginValues.SignalPorts.VRefPs.Name,
                                     PluginValues.SignalPorts.VRefPs.OwnType,
                                     PluginValues.SignalPorts.VRefPs.FlowDirection,
@@ -126,7 +125,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
         // working copy that is committed before the flags are set.
         private static void SetFiuValue(IPluginFunctionBlock block, string paramPath, bool value)
         {
-            IConsistentValue param = (IConsistentValue)block.RootNode.GetValue(paramPath);
+            IConsistentValue param = block.RootNode.GetValue(paramPath);
             // Read-only is lifted first. The value ends up read-only and disabled, so the user
             // cannot change these fault combinations.
             DataModelHelper.SetValueReadOnly(param, paramPath, false);
@@ -144,7 +143,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
         // restored afterwards.
         private static void SetFiuValue(IWorkingNode root, string paramPath, bool value)
         {
-            IWorkingValue param = (IWorkingValue)root.GetValue(paramPath);
+            IWorkingValue param = root.GetValue(paramPath);
             // Enabled and ReadOnly are lifted in this order and restored in reverse, so the write
             // happens while the value is both enabled and writable.
             param.Enabled = true;
@@ -322,7 +321,6 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             TypePlugin.InitTerminationOutputMode(terminationOutputMode);
 
             IConsistentValue chType = block.GetConfigParameter(DataModelStrings.ChannelType);
-            string chTypeValue = chType.Value.ToString(); // string.Empty == chTypeValue ; chType not initialized yet
             // The channel type may only be Ps or PsAcIn. The handler is attached after the range
             // is set.
             chType.Range = new ItemRange<string>(new[] { ChannelTypeNames.Ps, ChannelTypeNames.PsAcIn });
@@ -332,42 +330,42 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             InventoryValues invValues = new InventoryValues(chType.Value.ToString());
 
             string paramName = PluginValues.ConfigParameters.AveragingLevel.Name;
-            chType = block.GetConfigParameter(DataModelStrings.PluginSection + '\\' + paramName);
-            chType.Range = EnumOperator.GetStringItemRange<AveragingLevelStates>();
+            IConsistentValue param = block.GetConfigParameter(DataModelStrings.PluginSection + '\\' + paramName);
+            param.Range = EnumOperator.GetStringItemRange<AveragingLevelStates>();
 
             paramName = PluginValues.ConfigParameters.Imax.Name;
-            chType = block.GetConfigParameter(DataModelStrings.PluginSection + '\\' + paramName);
+            param = block.GetConfigParameter(DataModelStrings.PluginSection + '\\' + paramName);
             // The upper bound is the total current for the channel type. It is widened or narrowed
             // again in UpdateRanges when the channel type changes.
-            chType.Range = new MinMaxRange<double>(0.0, invValues.CurrentInMax);
-            chType.ActionEvent += new EventHandler<ActionEventArgs>(UpdateImaxDependencies_ValueChecked);
-            chType.Unit = PluginValues.ConfigParameters.Imax.Unit;
+            param.Range = new MinMaxRange<double>(0.0, invValues.CurrentInMax);
+            param.ActionEvent += new EventHandler<ActionEventArgs>(UpdateImaxDependencies_ValueChecked);
+            param.Unit = PluginValues.ConfigParameters.Imax.Unit;
 
             paramName = PluginValues.ConfigParameters.Umax.Name;
-            chType = block.GetConfigParameter(DataModelStrings.PluginSection + '\\' + paramName);
-            chType.Range = new MinMaxRange<double>(0.0, invValues.VoltageMax);
-            chType.Unit = PluginValues.ConfigParameters.Umax.Unit;
+            param = block.GetConfigParameter(DataModelStrings.PluginSection + '\\' + paramName);
+            param.Range = new MinMaxRange<double>(0.0, invValues.VoltageMax);
+            param.Unit = PluginValues.ConfigParameters.Umax.Unit;
             // Umax stays editable within 0 to the inventory voltage maximum.
-            chType.ReadOnly = false;
+            param.ReadOnly = false;
 
             paramName = PluginValues.ConfigParameters.AveragingLevel.DataModelPath;
-            chType = block.RootNode.GetValue(paramName);
+            param = block.RootNode.GetValue(paramName);
             // Both averaging level and Imax are sources of the check, so a change to either
             // re-evaluates it.
             string[] sourceParameters = new string[2]{ String.Format("{0}\\{1}", block.Name, PluginValues.ConfigParameters.AveragingLevel.DataModelPath),
                                                        String.Format("{0}\\{1}", block.Name, PluginValues.ConfigParameters.Imax.DataModelPath)};
-            AveragingLevelCheck currentAveragingModeCheck = new AveragingLevelCheck(chType.Parent, sourceParameters);
+            AveragingLevelCheck currentAveragingModeCheck = new AveragingLevelCheck(param.Parent, sourceParameters);
             // The check mode is set before the check is added so that the averaging-level check
             // also runs on write actions before they are committed.
-            chType.Parent.CheckMode = CheckMode.WriteActionsPriorToCommit;
-            chType.Parent.AddCheck(currentAveragingModeCheck);
+            param.Parent.CheckMode = CheckMode.WriteActionsPriorToCommit;
+            param.Parent.AddCheck(currentAveragingModeCheck);
 
             // Translating while processing
             AddReplaceKeysToTranslator(block.RootNode);
 
             // Additional information check
             // Ranges change at runtime so not capable for readonly checks
-            IConsistentNode functionBlock = chType.Root as IConsistentNode;
+            IConsistentNode functionBlock = param.Root as IConsistentNode;
 
             // Ranges are set here rather than through read-only checks because they change at
             // runtime.
@@ -401,7 +399,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             }
         }
 
-        [ActionAttribute((ActionTarget)(ActionTarget.Commit | ActionTarget.Proxy))]
+        [ActionAttribute(ActionTarget.Commit | ActionTarget.Proxy)]
         private static void UpdateChanneltypeDependencies(object sender, ActionEventArgs e)
         {
             IWorkingValue chType = sender as IWorkingValue;
@@ -440,7 +438,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
 
             // Ranges are updated after the ports are rebuilt, since UpdateRanges looks up the
             // CurrentIn value that AddCurrentPortToProxy has just created.
-            UpdateRanges((IWorkingNode)chType.Root, invValues);
+            UpdateRanges(root, invValues);
 
             // Requirements are rebuilt from the current Imax and the new channel type, so the
             // hardware resource request follows both.
@@ -453,7 +451,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             DataModelHelper.UpdateWorkingStructure(chType);
         }
 
-        [ActionAttribute((ActionTarget)(ActionTarget.Commit | ActionTarget.Proxy))]
+        [ActionAttribute(ActionTarget.Commit | ActionTarget.Proxy)]
         private static void UpdateTerminationOutputModeDependencies_ValueChecked(object sender, ActionEventArgs e)
         {
             IWorkingValue terminationOutputMode = sender as IWorkingValue;
@@ -475,7 +473,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             }
         }
 
-        [ActionAttribute((ActionTarget)(ActionTarget.Commit | ActionTarget.Proxy))]
+        [ActionAttribute(ActionTarget.Commit | ActionTarget.Proxy)]
         internal static void UpdateImaxDependencies_ValueChecked(object sender, ActionEventArgs e)
         {
             IWorkingValue iMaxValue = sender as IWorkingValue;
@@ -537,10 +535,10 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             workingValue.Commit();
             InventoryValues invValues = new InventoryValues(chType);
 
-            chTypeValue = block.AddOrSetConfigParameter(PluginValues.ConfigParameters.AveragingLevel.Name, AveragingLevelStates.Dynamic);
+            IConsistentValue averagingLevel = block.AddOrSetConfigParameter(PluginValues.ConfigParameters.AveragingLevel.Name, AveragingLevelStates.Dynamic);
             // Read-only matches the Ps default. UpdateChanneltypeDependencies unlocks it for other
             // channel types.
-            chTypeValue.ReadOnly = true;
+            averagingLevel.ReadOnly = true;
 
             // The default Imax is one channel's current, not the total current for the channel
             // type.
@@ -610,24 +608,22 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             // maximum. For Ps the value is absent and the channel count is not computed at all.
             if (root.TryGetValue(initCurrIn, out initCurrInVal))
             {
-                double requiredCurrentPerChannel;
                 double requiredCurrentAbsMax;
                 int requiredChannelCount = PluginHelper.GetCountOfRequiredChannels((double)iMax.Value, invValues);
                 // A count of exactly 1 skips the doubling factor. Every other count, including 0,
                 // goes through the multiplication below, so a count of 0 yields 0.
                 if (requiredChannelCount == 1)
                 {
-                    requiredCurrentPerChannel = invValues.CurrentInMaxPerChannel;
+                    requiredCurrentAbsMax = invValues.CurrentInMaxPerChannel;
                 }
                 else
                 {
-                    requiredCurrentPerChannel = requiredChannelCount * invValues.ChannelDoublingFactor * invValues.CurrentInMaxPerChannel;
+                    requiredCurrentAbsMax = requiredChannelCount * invValues.ChannelDoublingFactor * invValues.CurrentInMaxPerChannel;
                 }
                 // The absolute maximum of the current input follows the channel count derived from
                 // Imax, not Imax itself. With assumed numbers, 2 channels, a doubling factor of
                 // 0.9 and 10 A per channel give 2 * 0.9 * 10 = 18 A. A single channel gives just
                 // the 10 A per-channel value, with no factor applied.
-                requiredCurrentAbsMax = requiredCurrentPerChannel;
                 IWorkingValue rangeMax = root.GetValue(PluginValues.FunctionPorts.CurrentIn.AbsoluteMax.DataModelPath);
                 rangeMax.Value = requiredCurrentAbsMax;
             }
@@ -654,13 +650,13 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
 
         private static void DeleteCurrentPortFromProxy(IPluginFunctionBlock block)
         {
-            IPluginFunction functionPs = (IPluginFunction)((IPluginBlockStructureElement)block).GetSubElement(PluginValues.Functions.PowerSwitch.Name);
+            IPluginFunction functionPs = (IPluginFunction)block.GetSubElement(PluginValues.Functions.PowerSwitch.Name);
             functionPs.DeleteFromProxyFunctionSignal(block.ProxyManager, PluginValues.FunctionPorts.CurrentIn.Name);
         }
 
         private static void AddCurrentPortToProxy(IPluginFunctionBlock block, InventoryValues invValues, IWorkingNode root)
         {
-            IPluginFunction functionPs = (IPluginFunction)((IPluginBlockStructureElement)block).GetSubElement(PluginValues.Functions.PowerSwitch.Name);
+            IPluginFunction functionPs = (IPluginFunction)block.GetSubElement(PluginValues.Functions.PowerSwitch.Name);
             IPluginFunctionSignal currentIn = functionPs.AddToProxyNewFunctionSignal(block.ProxyManager, 
                                           PluginValues.FunctionPorts.CurrentIn.Name, 
                                           PluginValues.FunctionPorts.CurrentIn.FlowDirection,
