@@ -386,11 +386,10 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             foreach (var portId in port.GetLinkedPortIDs(true))
             {
                 var transferFunctionName = this.sigChainGenerator.AddTransferFunction(portId, null, transferFunction);
-                var s = new[] { portId };
 
                 this.sigChainGenerator.AddVariableDescription(null, false, transferFunctionName, port.GetId(), direction,
                                                              port.DataType, port.Width, port.Scale, port.Offset, port.AbsoluteMin,
-                                                             port.AbsoluteMax, s);
+                                                             port.AbsoluteMax, new[] { portId });
             }
         }
 
@@ -585,14 +584,14 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             // The initial value is read as an unsigned integer: exactly 1 selects On, and any
             // other value, including 0 or 2, selects Off. For example, an initial value of 1
             // produces "DsNPowerSwitch::PowerSwitch::On".
-            this.initialValuePowerSwitch += Convert.ToUInt32(this.functionSignal_PowerSwitch.InitialValue, CultureInfo.InvariantCulture) == 1 ? "On" : "Off";
+            this.initialValuePowerSwitch += Convert.ToUInt32(this.functionSignal_PowerSwitch.InitialValue, CultureInfo.InvariantCulture) == (uint)PowerSwitchStates.on ? "On" : "Off";
 
             // termination value for the power switch  value (is always used)
             this.terminationValuePowerSwitch = "DsNPowerSwitch::PowerSwitch::";
             // The termination value uses the same rule as the initial value: 1 maps to On and
             // anything else maps to Off. The conversion throws if the value cannot be read as a
             // UInt32.
-            this.terminationValuePowerSwitch += Convert.ToUInt32(this.functionSignal_PowerSwitch.TerminationValue, CultureInfo.InvariantCulture) == 1 ? "On" : "Off";
+            this.terminationValuePowerSwitch += Convert.ToUInt32(this.functionSignal_PowerSwitch.TerminationValue, CultureInfo.InvariantCulture) == (uint)PowerSwitchStates.on ? "On" : "Off";
 
             // Values depending on the AC Channel
             if (ChannelType == ChannelTypeNames.PsAcIn)
@@ -601,8 +600,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                 this.initialValueCurrentIn = Convert.ToDouble(this.functionSignal_CurrentIn.InitialValue, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
 
                 // get averaging level
-                var blockConfigNodeCadre = this.ParentBlock.RootNode;
-                IConsistentValue averagingLevelValue = blockConfigNodeCadre.GetValue(PluginValues.ConfigParameters.AveragingLevel.DataModelPath);
+                IConsistentValue averagingLevelValue = this.ParentBlock.RootNode.GetValue(PluginValues.ConfigParameters.AveragingLevel.DataModelPath);
                 AveragingLevelStates averagingLevelState = EnumOperator.CreateEnumValue<AveragingLevelStates>(averagingLevelValue.Value);
                 // The enum member name is appended directly to the C++ scope, so enum names must
                 // match the driver's AveragingLevel identifiers.
@@ -628,18 +626,15 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             // Bind driver to function module objects in case function is attached and used
             if (this.validIOAccess)
             {
-                var comment = CodeBuilder.GenerateSinglelineComment("Bind driver to function module");
-                transferFunction.Append(comment);
-                  
-                var pluginFuncModVarNames = this.pluginFunctionPowerSwitch.FunctionModulesVariableNames;
-                foreach (var funcModuleVariableName in pluginFuncModVarNames)
+                transferFunction.Append(CodeBuilder.GenerateSinglelineComment("Bind driver to function module"));
+
+                foreach (var funcModuleVariableName in this.pluginFunctionPowerSwitch.FunctionModulesVariableNames)
                 {
                     transferFunction.Append(funcModuleVariableName + "->bindDriver(ErrorList, " + this.codeDriverVarName + ");");
                 }
             }
 
-            var commentLines = CodeBuilder.GenerateSinglelineComment("Bind IO channels to driver");
-            transferFunction.Append(commentLines);
+            transferFunction.Append(CodeBuilder.GenerateSinglelineComment("Bind IO channels to driver"));
 
             // Add IO-channel to resource map an bind it to the driver
             var tree = this.ParentBlock.HwRequirements.ConcreteRequirements.InternalTree;
@@ -677,8 +672,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                     "#define " + idxName + " DS_IO_MAP(g_ResourceMap, " + resourceTableIdx + ")", CCodeSection.GlobalVariables);
 
                 var driverChannelLinkProps = CreateChannelLinkProperties(req);
-                var comment = CodeBuilder.GenerateFcnCall(String.Empty, this.codeDriverVarName + "->bindIoChannel", "ErrorList", "DsCIoChannel::getInstance(ErrorList, " + idxName + ")", "DsNPowerSwitch::LogicalChannel::Default", driverChannelLinkProps);
-                transferFunction.Append(comment);
+                transferFunction.Append(CodeBuilder.GenerateFcnCall(String.Empty, this.codeDriverVarName + "->bindIoChannel", "ErrorList", "DsCIoChannel::getInstance(ErrorList, " + idxName + ")", "DsNPowerSwitch::LogicalChannel::Default", driverChannelLinkProps));
 
                 ++i;
             }
@@ -837,7 +831,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             var role = GetChannelRole(req);
 
             var enhancement = "None";
-            var portpathType = "None";
+            var roleType = "None";
 
             // A binding path starting with "I" marks the channel as having current enhancement.
             // The role part is always None.
@@ -851,12 +845,12 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
 
             enhancement = "DsNPowerSwitch::ChannelProperties::Enhancement::" + enhancement;
 
-            portpathType = "DsNPowerSwitch::ChannelProperties::Role::" + portpathType;
+            roleType = "DsNPowerSwitch::ChannelProperties::Role::" + roleType;
 
             // The two flags are combined with bitwise OR in the generated C++. An example result
             // is "DsNPowerSwitch::ChannelProperties::Role::None |
             // DsNPowerSwitch::ChannelProperties::Enhancement::Current".
-            return portpathType + " | " + enhancement;
+            return roleType + " | " + enhancement;
         }
 
         #region IBuildParticipant Member
