@@ -51,16 +51,16 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
             // The reference order is fixed by the constructor's references array: index 0 is the
             // averaging level value, index 1 is the maximum current value.
             IList<IWorkingElement> referencedElements = this.GetWorkingReferences(element);
-            IWorkingValue referencedValueValue1 = referencedElements[0] as IWorkingValue;
+            IWorkingValue referencedValueAveragingLevel = referencedElements[0] as IWorkingValue;
 
             // A read-only averaging level cannot be changed by the user, so no message is raised
             // for it.
-            if (referencedValueValue1.ReadOnly)
+            if (referencedValueAveragingLevel.ReadOnly)
             {
                 return CheckResultCode.Successful;
             }
 
-            AveragingLevelStates averagingLevel = EnumOperator.CreateEnumValue<AveragingLevelStates>(referencedValueValue1.Value);
+            AveragingLevelStates averagingLevel = EnumOperator.CreateEnumValue<AveragingLevelStates>(referencedValueAveragingLevel.Value);
             
             // Only the precise mode lowers the usable current; dynamic mode passes without a
             // message.
@@ -69,8 +69,8 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                 IWorkingValue referencedValueImax = referencedElements[1] as IWorkingValue;
                 // The channel type is read from the root node of the Imax value, so both values
                 // must belong to the same function tree.
-                IWorkingNode functionsNode = referencedValueImax.Root as IWorkingNode;
-                IWorkingValue channelTypeValue = functionsNode.GetValue(PluginValues.ConfigParameters.ChannelType.DataModelPath);
+                IWorkingNode rootNode = referencedValueImax.Root as IWorkingNode;
+                IWorkingValue channelTypeValue = rootNode.GetValue(PluginValues.ConfigParameters.ChannelType.DataModelPath);
                 
                 InventoryValues inventoryData = new InventoryValues(channelTypeValue.Value.ToString());
                 // The channel count comes from the configured maximum current, so the limit
@@ -90,10 +90,10 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch
                 }
 
                 ITranslationContext translationContext = TranslatorFactory.CreateTranslationContext();
-                String dataModelKey = translationContext.Translate<string>(referencedValueValue1, TranslatableProperty.DataModelKey);
-                String currentUnit = translationContext.Translate<string>(referencedValueValue1, TranslatableProperty.Unit);
+                String dataModelKey = translationContext.Translate<string>(referencedValueAveragingLevel, TranslatableProperty.DataModelKey);
+                String currentUnit = translationContext.Translate<string>(referencedValueAveragingLevel, TranslatableProperty.Unit);
                 Dictionary<object, object> enumValueTranslations =
-                    translationContext.Translate(referencedValueValue1, TranslatableProperty.EnumTranslation)
+                    translationContext.Translate(referencedValueAveragingLevel, TranslatableProperty.EnumTranslation)
                         as Dictionary<object, object>;
                 object dynamicLevelName;
                 // The translated name of the dynamic level is put into the message so the user is

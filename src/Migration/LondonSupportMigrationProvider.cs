@@ -67,8 +67,7 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch.Migratio
                 {
                     // The id is rewritten in place; the stored requirement ids and the mapped
                     // request ids have to keep matching.
-                    string modifiedId = ModifyId(element, newChannelName);
-                    element.Value = modifiedId;
+                    element.Value = ModifyId(element, newChannelName);
                 }
             }
 
@@ -87,15 +86,13 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch.Migratio
                 if (element.Value.ToString().Contains(blockName + "/"))
                 {
                     // modify requirements
-                    string modifiedId = ModifyId(element, newChannelName);
-                    element.Value = modifiedId;
+                    element.Value = ModifyId(element, newChannelName);
                     
                     // append signal name (SCG->CFD dependency!!!)
                     element = SerializationHelper.GetElement(mappedRequestNode, "SignalName");
                     // The suffix is appended on every run, so this migration must not run twice on
                     // the same data.
-                    string modifiedSignalName = element.Value.ToString() + " (Power Switch 1)";
-                    element.Value = modifiedSignalName;
+                    element.Value = element.Value.ToString() + " (Power Switch 1)";
                 }
             }
 
@@ -110,28 +107,28 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch.Migratio
             ICoreSerializeNode portReadOnlyParameterSection = 
                 SerializationHelper.GetNode(signalPortNode, "PortReadOnlyParameters");
             
-            ICoreSerializeElement node = 
+            ICoreSerializeElement element = 
                 SerializationHelper.GetElement(portReadOnlyParameterSection, "PortName");
-            string currentPortName = node.Value.ToString();
+            string currentPortName = element.Value.ToString();
             // Example: port "PowerSwitch_VBat" becomes "PowerSwitch_VBat" followed by the PsAcIn
             // name, which matches SignalPorts.VBat.Name.
             string newPortName = currentPortName + ChannelTypeNames.PsAcIn;
-            node.Value = newPortName;
+            element.Value = newPortName;
             
-            node = SerializationHelper.GetElement(portReadOnlyParameterSection, "IdOfSignalSignalPort");
+            element = SerializationHelper.GetElement(portReadOnlyParameterSection, "IdOfSignalSignalPort");
             // Older data may lack this element, so it is only updated if present.
-            if (node != null)
+            if (element != null)
             {
-                node.Value = newPortName;
+                element.Value = newPortName;
             }
 
             ICoreSerializeNode configParametersSection = 
                 SerializationHelper.GetNode(signalPortNode, "ConfigParameters");
             
             ICoreSerializeNode pluginSection = SerializationHelper.GetNode(configParametersSection, "PluginSection");
-            node = SerializationHelper.GetElement(pluginSection, "RatedCurrentRel");
+            element = SerializationHelper.GetElement(pluginSection, "RatedCurrentRel");
             
-            if (node != null)
+            if (element != null)
             {
                 // RatedCurrentRel not needed in PsAcIn. Deleting this node would mean deleting its attribute, making
                 // SetAttributeEnabledToFalse nonfunctional at this point, because the element is not longer there.
@@ -140,13 +137,13 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch.Migratio
                 ICoreSerializeAttribute attribute;
                 // The attribute is created if missing so the parameter ends up disabled in both
                 // cases.
-                if(node.Attributes.Contains("Enabled"))
+                if(element.Attributes.Contains("Enabled"))
                 {
-                    attribute = node.Attributes.Item("Enabled");
+                    attribute = element.Attributes.Item("Enabled");
                 } 
                 else
                 {
-                    attribute = node.Attributes.Create("Enabled");
+                    attribute = element.Attributes.Create("Enabled");
                 }
                 attribute.Value = String.Format("{0}", false);
             }

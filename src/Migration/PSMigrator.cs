@@ -24,14 +24,14 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch.Migratio
         protected override int GetItemVersion(ICoreSerializeNode item)
         {
             int result = 0;
-            string s = SerializationHelper.GetInternalVersion(item);
+            string internalVersion = SerializationHelper.GetInternalVersion(item);
             
             #region Version Control
 
             // Any version string not listed here, including null, leaves the result at 0.
             // Migration steps are keyed by these numbers, so a new stored version needs its own
             // case.
-            switch (s)
+            switch (internalVersion)
             {
                 case "1.0.0.0":
                     result = 1;
