@@ -30,7 +30,7 @@ namespace PowerSwitch.Tests
             Assert.Equal("Enabled", At(migrated, "Functions/Function/FunctionSignals/CurrentIn/PortReadOnlyParameters/PortConfigurationManagedByFuncLib"));
         }
 
-        // Steps: 1 MigrationProvider1, L LondonSupport, F FIU, C CurrentIn.
+        // Steps: 1 EquivalentCircuit, L LondonSupport, F FIU, C CurrentIn.
         [Theory]
         [InlineData(1, "1.0.0.0", "1.0.0.1", "1")]
         [InlineData(3, "1.0.0.0", "1.1.0.1", "1L")]

@@ -10,18 +10,17 @@ namespace torneTec.HostCoreServer.IOFunctionLibrary.SmartHilPowerSwitch.Migratio
     /// Migrates saved data of this function from version 1 to 2.
     /// </summary>
     [MigrationProvider("TypeAPowerSwitch", 1, 2)]
-    public class MigrationProvider1 : MigrationProviderBase<ICoreSerializeNode>
+    public class EquivalentCircuitMigrationProvider : MigrationProviderBase<ICoreSerializeNode>
     {
-        public MigrationProvider1(Migrator<ICoreSerializeNode> migrator)
+        public EquivalentCircuitMigrationProvider(Migrator<ICoreSerializeNode> migrator)
             : base(migrator)
         {
         }
 
         public override ICoreSerializeNode MigrateItem(ICoreSerializeNode item)
         {
-            IList<string> equivalentCircuits;
             // These use cases are written as the equivalent circuits of the migrated item.
-            equivalentCircuits = new List<string> { 
+            IList<string> equivalentCircuits = new List<string> { 
                 "Ps_Powerswitch", 
                 "PsAcIn_Powerswitch", 
                 "Common_CurrentEnhancement" 
